@@ -77,7 +77,7 @@ namespace BepInEx.Configuration
             Value = value;
         }
 
-        public T Value { get; set; }
+        public T Value { get; }
     }
 
     /// <summary>
