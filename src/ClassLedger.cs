@@ -329,7 +329,12 @@ namespace RollOfTheScout
                 total += max;
             }
 
-            if (ModConfig.MilesSoul.Enabled.Value)
+            // While MilesSoul can't be drawn, only the players who already hold it count.
+            if (ModConfig.MilesSoul.Enabled.Value && !MilesSoulSelectableNow())
+            {
+                total += CountOf(ClassType.MilesSoul);
+            }
+            else if (ModConfig.MilesSoul.Enabled.Value)
             {
                 int max = MaxOf(ClassType.MilesSoul);
                 if (max <= 0) return int.MaxValue;
