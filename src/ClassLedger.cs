@@ -561,8 +561,7 @@ namespace RollOfTheScout
         {
             foreach (var type in enabled)
             {
-                int current = CountOf(type);
-                if (IsCapped(type, current)) continue;   // 这类已满，顺延下一类
+                if (IsCapped(type, CountOf(type))) continue;   // 这类已满，顺延下一类
                 return type;
             }
             return ClassType.None;
